@@ -1,0 +1,50 @@
+using System;
+using UnityEngine;
+
+[Serializable]
+public class FramesPerSeconds : MonoBehaviour
+{
+	public float updateInterval;
+
+	private float accum;
+
+	private int frames;
+
+	private float timeleft;
+
+	public FramesPerSeconds()
+	{
+		updateInterval = 0.5f;
+	}
+
+	public virtual void Start()
+	{
+		if (!guiText)
+		{
+			print("FramesPerSecond needs a GUIText component!");
+			enabled = false;
+		}
+		else
+		{
+			timeleft = updateInterval;
+		}
+	}
+
+	public virtual void Update()
+	{
+		timeleft -= Time.deltaTime;
+		accum += Time.timeScale / Time.deltaTime;
+		frames = checked(frames + 1);
+		if (!(timeleft > 0f))
+		{
+			guiText.text = string.Empty + (accum / frames).ToString("f2") + "/" + Screen.width + "/" + Screen.height;
+			timeleft = updateInterval;
+			accum = 0f;
+			frames = 0;
+		}
+	}
+
+	public virtual void Main()
+	{
+	}
+}
