@@ -51,7 +51,9 @@ public class GameTests {
 		game.host.wait(1.6f);
 		game.go();
 		game.host.wait(4);
-		game.win(levelOne);
+		game.tapCell(2, 2);
+		game.tapCell(4, 2);
+		game.waitFor(() => game.button("Next") != null);
 		Assert.Equal(score, PlayerPrefs.GetInt("Score1", 0));
 	}
 

@@ -29,7 +29,7 @@ public class RuleTests {
 					}
 					string expected = "wait";
 					for (int i = 1; i < kind.Length; i++) {
-						string entry = turn(turn(heading, 180), 0);
+						string entry = turn(heading, 180);
 						string a = turn(kind[i].Substring(0, 1), rotation);
 						string b = kind[i].Length > 1 ? turn(kind[i].Substring(1), rotation) : null;
 						if (a == entry) {
