@@ -369,10 +369,9 @@ namespace UnityEngine {
 
 	public class Material : Object {
 		public Texture mainTexture;
-		public Color color;
 
+		// colours are the renderer's, which is not rebuilt
 		public virtual void SetColor(string propertyName, Color color) {
-			this.color = color;
 		}
 	}
 
