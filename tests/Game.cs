@@ -124,10 +124,6 @@ public class Game {
 		return null;
 	}
 
-	public virtual BoilerScript boilerScript() {
-		return host.boilerScript;
-	}
-
 	public virtual string texture(PlateScript plate) {
 		return plate.renderer.material.mainTexture.name;
 	}

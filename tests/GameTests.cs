@@ -39,7 +39,7 @@ public class GameTests {
 		game.tapCell(2, 2);
 		game.tapCell(4, 2);
 		game.waitFor(() => PlayerPrefs.GetInt("Score1", 0) > 0);
-		int score = 7 * 100 + (int)game.boilerScript().timeLeft * 5;
+		int score = 7 * 100 + (int)game.host.boilerScript.timeLeft * 5;
 		Assert.Equal(score, PlayerPrefs.GetInt("Score1", 0));
 		game.waitFor(() => game.button("Next") != null);
 		Assert.True(game.shows(score.ToString()));
@@ -66,12 +66,12 @@ public class GameTests {
 		game.waitFor(() => game.button("Retry") != null);
 		Assert.NotNull(game.button("Back to main menu"));
 		Assert.Null(game.button("Next"));
-		Assert.True(game.boilerScript().timeLeft > 0);
+		Assert.True(game.host.boilerScript.timeLeft > 0);
 
 		game = Game.level(1, 1);
 		game.go();
 		game.waitFor(() => game.button("Retry") != null);
-		Assert.Equal(0, game.boilerScript().timeLeft);
+		Assert.Equal(0, game.host.boilerScript.timeLeft);
 		game.tapButton("Retry");
 		game.host.wait(1.6f);
 		Assert.Equal(90, game.plate(2, 2).transform.localRotation.eulerAngles.z);
@@ -150,10 +150,10 @@ public class GameTests {
 		Game game = Game.level(1, 1);
 		game.go();
 		game.host.wait(2.5f);
-		float height = game.boilerScript().boilerLevel.pixelInset.height;
+		float height = game.host.boilerScript.boilerLevel.pixelInset.height;
 		game.host.wait(1);
-		Assert.True(game.boilerScript().boilerLevel.pixelInset.height < height);
-		Assert.Equal(215 * game.boilerScript().timeLeft / 3500, game.boilerScript().boilerLevel.pixelInset.height, 0.01f);
+		Assert.True(game.host.boilerScript.boilerLevel.pixelInset.height < height);
+		Assert.Equal(215 * game.host.boilerScript.timeLeft / 3500, game.host.boilerScript.boilerLevel.pixelInset.height, 0.01f);
 		Assert.Equal("50.00/480/320", game.host.framesPerSeconds.guiText.text);
 	}
 }

@@ -79,7 +79,7 @@ public class RuleTests {
 		Assert.Equal(new int[] {5, 1, 1}, overlays);
 		game.go();
 		game.host.wait(1.5f);
-		Assert.Equal(500, game.boilerScript().timeLeft, 10f);
+		Assert.Equal(500, game.host.boilerScript.timeLeft, 10f);
 
 		game = Game.level(98, 1);
 		Assert.Contains("The level could not be read:098", game.log.ToString());
@@ -121,9 +121,9 @@ public class RuleTests {
 		Game game = Game.map("start 90 0 2, rail 0 1 2, rail 0 2 2, rail 0 3 2, rail 0 4 2, rail 0 5 2, end 270 6 2 | bonus_time 0 1 2, bonus_speed 0 3 2");
 		game.go();
 		game.host.wait(2);
-		float water = game.boilerScript().timeLeft;
+		float water = game.host.boilerScript.timeLeft;
 		game.host.wait(1.1f);
-		Assert.Equal(water - 110 + 500, game.boilerScript().timeLeft, 4f);
+		Assert.Equal(water - 110 + 500, game.host.boilerScript.timeLeft, 4f);
 		Assert.Single(GameObject.scene.FindAll(gameObject => gameObject.name == "bonusTime"));
 		game.host.wait(1.1f);
 		Assert.Empty(GameObject.scene.FindAll(gameObject => gameObject.name == "bonusTime"));
