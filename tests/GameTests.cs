@@ -5,6 +5,7 @@ using Xunit;
 // One short test a job of the game
 public class GameTests {
 	public static int[] levelOne = {2, 2, 4, 2};
+	public static int[] levelFiftyFour = {6, 2, 6, 2, 6, 2, 2, 1, 5, 1};
 
 	[Fact]
 	public void firstStartSetsUpLevelOneAndALaterStartResumesTheSavedLevel() {
@@ -79,7 +80,7 @@ public class GameTests {
 
 	[Fact]
 	public void scoresOptionsAndHelpScreens() {
-		Game game = Game.menu(1, 1);
+		Game game = Game.menu(54, 9);
 		PlayerPrefs.SetInt("Score1", 1200);
 		PlayerPrefs.SetInt("Score2", 300);
 		PlayerPrefs.SetInt("Score7", 500);
@@ -98,13 +99,43 @@ public class GameTests {
 		game.tapAt(GUI.drawn.FindLast(element => element.StartsWith("slider")), 0);
 		Assert.Equal(0, PlayerPrefs.GetFloat("musicVolume", 80));
 		Assert.False(game.main.backgroundPlayer.enabled);
+		game.tapButton("Game Center");
+		game.log.GetStringBuilder().Clear();
 
 		game.tapButton("Back to main menu");
 		game.tapButton("Help");
 		Assert.Contains(GUI.drawn, element => element.StartsWith("label \"Turn the plates"));
 		Assert.Contains(GUI.drawn, element => element.StartsWith("texture helpCrispy"));
 		game.tapButton("Back to main menu");
-		Assert.NotNull(game.button("Resume game"));
+		game.tapButton("Resume game");
+		game.host.wait(1.6f);
+		game.win(levelFiftyFour);
+		Assert.DoesNotContain("Game Center", game.log.ToString());
+
+		game.tapButton("Back to main menu");
+		game.tapButton("Options");
+		game.tapButton("Game Center");
+		Assert.Contains("playerAuthenticated", game.log.ToString());
+	}
+
+	[Fact]
+	public void theMenuMusicFadesOutAndALevelTrackFadesIn() {
+		Game game = Game.menu(1, 1);
+		AudioSource music = game.main.backgroundPlayer;
+		Assert.Same(game.main.backgroundMusic[0], music.clip);
+		Assert.Equal(0.8f, music.volume);
+		Assert.True(music.isPlaying);
+
+		game.tapButton("Resume game");
+		game.host.wait(1);
+		Assert.Same(game.main.backgroundMusic[0], music.clip);
+		Assert.True(music.volume < 0.8f);
+		game.waitFor(() => music.clip != game.main.backgroundMusic[0]);
+		Assert.Contains(music.clip, game.main.backgroundMusic);
+		Assert.True(music.volume < 0.1f);
+		game.host.wait(2);
+		Assert.Equal(0.8f, music.volume);
+		Assert.True(music.isPlaying);
 	}
 
 	[Fact]
@@ -137,7 +168,7 @@ public class GameTests {
 	[Fact]
 	public void afterLevel54TheEndScreenShows() {
 		Game game = Game.level(54, 9);
-		game.win(new int[] {6, 2, 6, 2, 6, 2, 2, 1, 5, 1});
+		game.win(levelFiftyFour);
 		Assert.True(game.shows("You have won the game!"));
 		Assert.Equal("end", game.main.backgroundPlane.renderer.material.mainTexture.name);
 		game.tapButton("Back to main menu");
