@@ -88,10 +88,19 @@ public class RuleTests {
 	[Fact]
 	public void turningPlatesByColourBreakingFixedOnesShowingSurprisesButNotUnderTheTrain() {
 		Game game = Game.map("start 90 0 2, rail_red 0 1 2, rail 0 2 2, end 270 3 2, rail_red 0 1 0, curve_red 90 2 0, rail_blue 0 3 0, rail_fix 0 4 0, curve 0 5 0, rail 0 6 0 | surprise 0 5 0, curve_fix 90 6 0");
-		game.go();
+		// the tap that starts the level turns no plate
+		game.tapCell(3, 0);
 		game.host.wait(2.5f);
 		Assert.True(game.plate(1, 2).playerPlate);
-		game.tapCell(1, 0);
+		Assert.Equal(0, game.plate(3, 0).transform.localRotation.eulerAngles.z);
+		// a frame in which no fixed step runs still takes its tap
+		Touch touch = new Touch();
+		touch.phase = TouchPhase.Began;
+		touch.position = new Vector2(125, 52);
+		Input.touches = new Touch[] {touch};
+		game.host.invoke(game.main, "Update");
+		Input.touches = new Touch[0];
+		Assert.True(game.plate(1, 0).moving);
 		game.tapCell(2, 2);
 		Assert.True(game.plate(2, 2).moving);
 		game.host.wait(0.3f);

@@ -1903,21 +1903,9 @@ public class MainScript : MonoBehaviour {
 		}
 
 		
-		if (applicationState!=13 && applicationState!=9 && applicationState!=10) {
-			return;
-		}
-
-		if (Input.touchCount == 1) {
-			Touch touch = Input.GetTouch(0);
-			if (touch.phase == TouchPhase.Began){ 
-				this.touchPos = touch.position;
-				this.touchDone = true;
-			}
-		}
-
-		
 		if (applicationState==10) {
 			if (touchDone) {
+				this.touchDone = false;
 				this.switchAppState(9);
 			}
 		}
@@ -2017,6 +2005,18 @@ public class MainScript : MonoBehaviour {
 			}
 		}
 		
+		if (applicationState!=13 && applicationState!=9 && applicationState!=10) {
+			return;
+		}
+
+		if (Input.touchCount == 1) {
+			Touch touch = Input.GetTouch(0);
+			if (touch.phase == TouchPhase.Began){ 
+				this.touchPos = touch.position;
+				this.touchDone = true;
+			}
+		}
+
 		if (applicationState!=13 && applicationState!=9) {
 			return;
 		}

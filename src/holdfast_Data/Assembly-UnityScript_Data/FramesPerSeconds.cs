@@ -32,6 +32,10 @@ public class FramesPerSeconds : MonoBehaviour
 
 	public virtual void Update()
 	{
+		if (Time.deltaTime == 0f)
+		{
+			return;
+		}
 		timeleft -= Time.deltaTime;
 		accum += Time.timeScale / Time.deltaTime;
 		frames = checked(frames + 1);
