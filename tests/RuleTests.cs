@@ -93,7 +93,7 @@ public class RuleTests {
 		game.host.wait(2.5f);
 		Assert.True(game.plate(1, 2).playerPlate);
 		Assert.Equal(0, game.plate(3, 0).transform.localRotation.eulerAngles.z);
-		// a frame in which no fixed step runs still takes its tap
+		// a frame in which no fixed step runs still takes its tap, here on cell (1, 0)
 		Touch touch = new Touch();
 		touch.phase = TouchPhase.Began;
 		touch.position = new Vector2(125, 52);
