@@ -36,9 +36,8 @@ public class BoilerScript : MonoBehaviour
 	public virtual void updateTimeLeft(float _timeLeft)
 	{
 		timeLeft = _timeLeft;
-		float height = maxHeight * (timeLeft / maxTimePerLevel);
 		Rect levelInset = boilerLevel.pixelInset;
-		levelInset.height = height;
+		levelInset.height = maxHeight * (timeLeft / maxTimePerLevel);
 		boilerLevel.pixelInset = levelInset;
 	}
 
@@ -49,35 +48,22 @@ public class BoilerScript : MonoBehaviour
 		{
 			screenMultiplier = Screen.height / 320f;
 			valuesDoubled = true;
-			float width = boiler.pixelInset.width * screenMultiplier;
 			Rect boilerInset = boiler.pixelInset;
-			boilerInset.width = width;
+			boilerInset.width *= screenMultiplier;
+			boilerInset.height *= screenMultiplier;
 			boiler.pixelInset = boilerInset;
-			float height = boiler.pixelInset.height * screenMultiplier;
-			boilerInset = boiler.pixelInset;
-			boilerInset.height = height;
-			boiler.pixelInset = boilerInset;
-			float levelWidth = boilerLevel.pixelInset.width * screenMultiplier;
 			Rect levelInset = boilerLevel.pixelInset;
-			levelInset.width = levelWidth;
+			levelInset.width *= screenMultiplier;
 			boilerLevel.pixelInset = levelInset;
 			maxHeight *= screenMultiplier;
 		}
-		float x = Screen.width - boiler.pixelInset.width;
 		Rect inset = boiler.pixelInset;
-		inset.x = x;
+		inset.x = Screen.width - inset.width;
+		inset.y = Screen.height - inset.height - 10 * screenMultiplier;
 		boiler.pixelInset = inset;
-		float y = Screen.height - boiler.pixelInset.height - 10 * screenMultiplier;
-		inset = boiler.pixelInset;
-		inset.y = y;
-		boiler.pixelInset = inset;
-		float levelX = boiler.pixelInset.x + 12 * screenMultiplier;
 		inset = boilerLevel.pixelInset;
-		inset.x = levelX;
-		boilerLevel.pixelInset = inset;
-		float levelY = boiler.pixelInset.y + 28 * screenMultiplier;
-		inset = boilerLevel.pixelInset;
-		inset.y = levelY;
+		inset.x = boiler.pixelInset.x + 12 * screenMultiplier;
+		inset.y = boiler.pixelInset.y + 28 * screenMultiplier;
 		boilerLevel.pixelInset = inset;
 		updateTimeLeft(maxTimePerLevel);
 		boilerparent.SetActiveRecursively(true);

@@ -38,10 +38,10 @@ public class FramesPerSeconds : MonoBehaviour
 		}
 		timeleft -= Time.deltaTime;
 		accum += Time.timeScale / Time.deltaTime;
-		frames = checked(frames + 1);
-		if (!(timeleft > 0f))
+		frames++;
+		if (timeleft <= 0f)
 		{
-			guiText.text = string.Empty + (accum / frames).ToString("f2") + "/" + Screen.width + "/" + Screen.height;
+			guiText.text = (accum / frames).ToString("f2") + "/" + Screen.width + "/" + Screen.height;
 			timeleft = updateInterval;
 			accum = 0f;
 			frames = 0;
