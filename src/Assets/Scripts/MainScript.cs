@@ -1279,7 +1279,7 @@ public class MainScript : MonoBehaviour {
 
 		
 		
-		UnityEngine.Object.Destroy((UnityEngine.Object) overlay[fieldX+fieldY*xSize]);
+		UnityEngine.Object.Destroy(overlay[fieldX+fieldY*xSize]);
 		overlay[fieldX+fieldY*xSize] = null;
 		playerOverlay=false;
 		achievementBonusCount++;
@@ -1755,16 +1755,16 @@ public class MainScript : MonoBehaviour {
 			}
 		} else if (applicationState==14) {
 			if (this.boilerScript.timeLeft>4) {
-				this.levelScore = this.levelScore + ((int) 4)*scorePointsForWater;
-				this.totalScore = this.totalScore + ((int) 4)*scorePointsForWater;
-				this.themeScore = this.themeScore + ((int) 4)*scorePointsForWater;
+				this.levelScore = this.levelScore + 4*scorePointsForWater;
+				this.totalScore = this.totalScore + 4*scorePointsForWater;
+				this.themeScore = this.themeScore + 4*scorePointsForWater;
 				this.boilerScript.timeLeft = this.boilerScript.timeLeft - 4;
 				this.boilerScript.updateTimeLeft(this.boilerScript.timeLeft);
 				this.lastApplicationSwitchTime=Time.time;
 			} else if (this.boilerScript.timeLeft>0) {
-				this.levelScore = this.levelScore + ((int) 1)*scorePointsForWater;
-				this.totalScore = this.totalScore + ((int) 1)*scorePointsForWater;
-				this.themeScore = this.themeScore + ((int) 1)*scorePointsForWater;
+				this.levelScore = this.levelScore + scorePointsForWater;
+				this.totalScore = this.totalScore + scorePointsForWater;
+				this.themeScore = this.themeScore + scorePointsForWater;
 				this.boilerScript.timeLeft = this.boilerScript.timeLeft - 1;
 				this.boilerScript.updateTimeLeft(this.boilerScript.timeLeft);	
 				this.lastApplicationSwitchTime=Time.time;
@@ -2191,7 +2191,7 @@ public class MainScript : MonoBehaviour {
 					plateType.rotateRight();
 				} else if (plateType.rotateRight()) {
 					
-					UnityEngine.Object.Destroy((UnityEngine.Object) field[(int)(plateType.startPos.x+plateType.startPos.y*xSize)]);
+					UnityEngine.Object.Destroy(field[(int)(plateType.startPos.x+plateType.startPos.y*xSize)]);
 					field[(int)(plateType.startPos.x+plateType.startPos.y*xSize)] = null;
 				} else {
 					if (!achievementRotate.ContainsKey(plateType.startPos)) {
@@ -2329,15 +2329,15 @@ public class MainScript : MonoBehaviour {
 				}
 				
 				for (i=0; i<3; i=i+1) {
-					GUI.DrawTexture (new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+1*minSpace+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), (Texture) levelBackgrounds[i], ScaleMode.StretchToFill, false, 0);
+					GUI.DrawTexture (new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+1*minSpace+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), levelBackgrounds[i], ScaleMode.StretchToFill, false, 0);
 					GUI.Label(new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+1*minSpace+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), translate("#level"+(i+1)), style);
 				}
 				for (i=0; i<3; i=i+1) {
-					GUI.DrawTexture (new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+2*minSpace+guiButtonHeight+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), (Texture) levelBackgrounds[i+3], ScaleMode.StretchToFill, false, 0);
+					GUI.DrawTexture (new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+2*minSpace+guiButtonHeight+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), levelBackgrounds[i+3], ScaleMode.StretchToFill, false, 0);
 					GUI.Label(new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+2*minSpace+guiButtonHeight+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), translate("#level"+(i+4)), style);
 				}
 				for (i=0; i<3; i=i+1) {
-						GUI.DrawTexture (new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+3*minSpace+2*guiButtonHeight+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), (Texture) levelBackgrounds[i+6], ScaleMode.StretchToFill, false, 0);
+						GUI.DrawTexture (new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+3*minSpace+2*guiButtonHeight+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), levelBackgrounds[i+6], ScaleMode.StretchToFill, false, 0);
 						GUI.Label(new Rect (guiX+minSpace+i*(guiButtonWidth+minSpace)+picMargin, guiY+3*minSpace+2*guiButtonHeight+picMargin, guiButtonWidth-2*picMargin, guiButtonHeight-2*picMargin), translate("#level"+(i+7)), style);
 				}
 				if (GUI.Button (new Rect (guiX+minSpace, guiY+4*minSpace+3*guiButtonHeight, 3 *guiButtonWidth+2*minSpace, guiButtonHeight), translate("#backtomain"))) {
@@ -2402,27 +2402,27 @@ public class MainScript : MonoBehaviour {
 				int levelOffset = (currentTheme-1)*6; 
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+1), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace + 60*scaleH, guiY+minSpace+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+3), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace + 60*scaleH, guiY+2*minSpace+guiButtonHeight+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+5), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace + 60*scaleH, guiY+3*minSpace+2*guiButtonHeight+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+2), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace*2+guiButtonWidth + 60*scaleH, guiY+minSpace+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+4), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace*2+guiButtonWidth + 60*scaleH, guiY+2*minSpace+guiButtonHeight+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+6), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace*2+guiButtonWidth + 60*scaleH, guiY+3*minSpace+2*guiButtonHeight+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				
 				break;
@@ -2514,10 +2514,10 @@ public class MainScript : MonoBehaviour {
 					
 					
 					GUI.DrawTexture (new Rect (guiX+25*scaleH, guiY+7*minSpace+2*guiButtonHeight, guiButtonHeight-3*minSpace, guiButtonHeight-3*minSpace), 
-                    					(Texture) gamecenterTexture, ScaleMode.ScaleToFit, true, 0);
+                    					gamecenterTexture, ScaleMode.ScaleToFit, true, 0);
 					if( PlayerPrefs.GetInt("gamecenter", 1) == 1 ) {
 						GUI.DrawTexture (new Rect (guiX+2*minSpace+guiButtonWidth-45*scaleH, guiY+5*minSpace+2*guiButtonHeight+guiButtonHeight/2-6*scaleH, 20*scaleH, 20*scaleH), 
-                    					(Texture) checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
+                    					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
 					}
 				
 				} else {
@@ -2538,9 +2538,9 @@ public class MainScript : MonoBehaviour {
 
 				GUI.Label(new Rect (5*minSpace, minSpace, Screen.width-6*minSpace, Screen.height-minSpace-guiButtonHeight), translate("#helptext"));
 				GUI.DrawTexture (new Rect (5*scaleH, 50*scaleH, 32*scaleH, 32*scaleH), 
-                    					(Texture) helpEnd, ScaleMode.ScaleToFit, true, 0);
+                    					helpEnd, ScaleMode.ScaleToFit, true, 0);
 				GUI.DrawTexture (new Rect (5*scaleH, Screen.height-minSpace-guiButtonHeight-50*scaleH, 32*scaleH, 32*scaleH), 
-                    					(Texture) helpCrispy, ScaleMode.ScaleToFit, true, 0);
+                    					helpCrispy, ScaleMode.ScaleToFit, true, 0);
 				
 				if (GUI.Button (new Rect (guiX+minSpace, Screen.height-minSpace-guiButtonHeight, guiButtonWidth, guiButtonHeight), translate("#backtomain"))) {
 					menuSoundPlayer.clip = soundEffekts[0];
@@ -2582,7 +2582,7 @@ public class MainScript : MonoBehaviour {
 
 				
 				GUI.DrawTexture (new Rect (guiX+4*minSpace, guiY+2*minSpace+guiButtonHeight+guiButtonHeight/2-12*scaleH, 24*scaleH, 24*scaleH), 
-                    					(Texture) facebookTexture, ScaleMode.ScaleToFit, true, 0);
+                    					facebookTexture, ScaleMode.ScaleToFit, true, 0);
 				
 				
 				break;
@@ -2609,7 +2609,7 @@ public class MainScript : MonoBehaviour {
 
 				if (gameCenterActive) {
 					GUI.DrawTexture (new Rect (Screen.width-32*scaleH, 0, 32*scaleH, 32*scaleH), 
-                    					(Texture) gamecenterTexture, ScaleMode.ScaleToFit, true, 0);
+                    					gamecenterTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 
 				
@@ -2658,7 +2658,7 @@ public class MainScript : MonoBehaviour {
 					}
 					
 					GUI.DrawTexture (new Rect (guiX+4*minSpace, guiY+2*minSpace+guiButtonHeight+guiButtonHeight/2-12*scaleH, 24*scaleH, 24*scaleH), 
-                    					(Texture) facebookTexture, ScaleMode.ScaleToFit, true, 0);
+                    					facebookTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 
 				break;
@@ -2679,7 +2679,7 @@ public class MainScript : MonoBehaviour {
 					for( i=0; i<5; i++) {
 						if (achievementLevel[i] >= (theme-1)*levelPerTheme+1 && achievementLevel[i] < theme*levelPerTheme+1) {
 							GUI.DrawTexture (new Rect (guiX+guiButtonWidth + guiButtonWidth/3 + achievementIconSize*achievementIcons, guiY+(theme-1)*guiButtonHeight, achievementIconSize, achievementIconSize), 
-                    					(Texture) achievementTexture[i], ScaleMode.ScaleToFit, true, 0);
+                    					achievementTexture[i], ScaleMode.ScaleToFit, true, 0);
                     		achievementIcons++;
 						}
 					}
@@ -2701,7 +2701,7 @@ public class MainScript : MonoBehaviour {
 						GameCenterBinding.showLeaderboardWithTimeScope(GameCenterLeaderboardTimeScope.AllTime);
 					}
 					GUI.DrawTexture (new Rect (guiX+25*scaleH, guiY+1*minSpace, guiButtonHeight-2*minSpace, guiButtonHeight-2*minSpace), 
-                    					(Texture) gamecenterTexture, ScaleMode.ScaleToFit, true, 0);
+                    					gamecenterTexture, ScaleMode.ScaleToFit, true, 0);
 				}
 				if (GUI.Button (new Rect (guiX+guiButtonWidth+minSpace/2, guiY, guiButtonWidth, guiButtonHeight), translate("#backtomain"))) {
 					menuSoundPlayer.clip = soundEffekts[0];
