@@ -335,7 +335,7 @@ public class MainScript : MonoBehaviour {
 	
 	public virtual void postOnFacebookNow () {
 			string post = "Robo-Rail scores:" + "\n";
-			post = post + translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*6) + ": " + levelScore.ToString() + "\n";
+			post = post + translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*levelPerTheme) + ": " + levelScore.ToString() + "\n";
 			post = post + translate("#level" + currentTheme) + ": " + themeScore.ToString() + "\n";
 			post = post + translate("#total") + ": " + totalScore.ToString();
 		
@@ -925,10 +925,10 @@ public class MainScript : MonoBehaviour {
 		if (newState == 8) {
 			levelNameBack.transform.localPosition = new Vector3(0,2.2f,29);
 			tmText = (TextMesh)levelNameBackText.GetComponent(typeof(TextMesh));
-			tmText.text = translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*6);
+			tmText.text = translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*levelPerTheme);
 		
 			tmText = (TextMesh)levelNameBackTextShadow.GetComponent(typeof(TextMesh));
-			tmText.text = translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*6);
+			tmText.text = translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*levelPerTheme);
 			
 			levelNameBack.SetActiveRecursively(true);
 
@@ -2357,38 +2357,38 @@ public class MainScript : MonoBehaviour {
 				if (GUI.Button (new Rect (guiX+minSpace, guiY+minSpace, guiButtonWidth, guiButtonHeight), "1")) {
 					menuSoundPlayer.clip = soundEffekts[0];
 					menuSoundPlayer.Play();
-					currentLevel = (currentTheme-1)*6 + 1;
+					currentLevel = (currentTheme-1)*levelPerTheme + 1;
 					switchAppState(8);				
 				}
 				if (GUI.Button (new Rect (guiX+minSpace, guiY+2*minSpace+guiButtonHeight, guiButtonWidth, guiButtonHeight), "3")) {
 					menuSoundPlayer.clip = soundEffekts[0];
 					menuSoundPlayer.Play();
-					currentLevel = (currentTheme-1)*6 + 3;
+					currentLevel = (currentTheme-1)*levelPerTheme + 3;
 					switchAppState(8);				
 				}
 				if (GUI.Button (new Rect (guiX+minSpace, guiY+3*minSpace+2*guiButtonHeight, guiButtonWidth, guiButtonHeight), "5")) {
 					menuSoundPlayer.clip = soundEffekts[0];
 					menuSoundPlayer.Play();
-					currentLevel = (currentTheme-1)*6 + 5;
+					currentLevel = (currentTheme-1)*levelPerTheme + 5;
 					switchAppState(8);				
 				}
 
 				if (GUI.Button (new Rect (guiX+minSpace*2+guiButtonWidth, guiY+minSpace, guiButtonWidth, guiButtonHeight), "2")) {
 					menuSoundPlayer.clip = soundEffekts[0];
 					menuSoundPlayer.Play();
-					currentLevel = (currentTheme-1)*6 + 2;
+					currentLevel = (currentTheme-1)*levelPerTheme + 2;
 					switchAppState(8);				
 				}
 				if (GUI.Button (new Rect (guiX+minSpace*2+guiButtonWidth, guiY+2*minSpace+guiButtonHeight, guiButtonWidth, guiButtonHeight), "4")) {
 					menuSoundPlayer.clip = soundEffekts[0];
 					menuSoundPlayer.Play();
-					currentLevel = (currentTheme-1)*6 + 4;
+					currentLevel = (currentTheme-1)*levelPerTheme + 4;
 					switchAppState(8);				
 				}
 				if (GUI.Button (new Rect (guiX+minSpace*2+guiButtonWidth, guiY+3*minSpace+2*guiButtonHeight, guiButtonWidth, guiButtonHeight), "6")) {
 					menuSoundPlayer.clip = soundEffekts[0];
 					menuSoundPlayer.Play();
-					currentLevel = (currentTheme-1)*6 + 6;
+					currentLevel = (currentTheme-1)*levelPerTheme + 6;
 					switchAppState(8);				
 				}
 
@@ -2399,7 +2399,7 @@ public class MainScript : MonoBehaviour {
 				}
 				
 				
-				int levelOffset = (currentTheme-1)*6; 
+				int levelOffset = (currentTheme-1)*levelPerTheme; 
 				if (PlayerPrefs.GetInt("Score"+(levelOffset+1), 0)!=0) {
 					GUI.DrawTexture (new Rect (guiX+minSpace + 60*scaleH, guiY+minSpace+guiButtonHeight/2-10*scaleH, 20*scaleH, 20*scaleH), 
                     					checkmarkTexture, ScaleMode.ScaleToFit, true, 0);
@@ -2598,7 +2598,7 @@ public class MainScript : MonoBehaviour {
 				guiX = (Screen.width-guiAllWidth)/2 + guiButtonWidth/3;
 				guiY = 1.3f*guiButtonHeight;
 
-                GUI.Label (new Rect (guiX, guiY, guiButtonWidth, guiButtonHeight), translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*6));
+                GUI.Label (new Rect (guiX, guiY, guiButtonWidth, guiButtonHeight), translate("#level" + currentTheme) + " " + translate("#part") + " " + (currentLevel-(currentTheme-1)*levelPerTheme));
                 GUI.Label (new Rect (guiX+guiButtonWidth, guiY, guiButtonWidth, guiButtonHeight), ""+levelScore);
                 
                 GUI.Label (new Rect (guiX, guiY+guiButtonHeight, guiButtonWidth, guiButtonHeight), translate("#level" + currentTheme));
@@ -2626,7 +2626,7 @@ public class MainScript : MonoBehaviour {
 						menuSoundPlayer.clip = soundEffekts[0];
 						menuSoundPlayer.Play();
 						currentLevel++;
-						currentTheme = (currentLevel-1)/6 + 1;
+						currentTheme = (currentLevel-1)/levelPerTheme + 1;
 						switchAppState(8);				
 					}
 					if (GUI.Button (new Rect (guiX+minSpace, guiY+minSpace, guiButtonWidth, guiButtonHeight), translate("#retry"))) {
@@ -2649,7 +2649,7 @@ public class MainScript : MonoBehaviour {
 					
 					if (GUI.Button (new Rect (guiX+2*minSpace+guiButtonWidth, guiY+2*minSpace+guiButtonHeight, guiButtonWidth, guiButtonHeight), translate("#backtomain"))) {
 						currentLevel++;
-						currentTheme = (currentLevel-1)/6 + 1;
+						currentTheme = (currentLevel-1)/levelPerTheme + 1;
 						PlayerPrefs.SetInt("currentLevel", currentLevel);
 						PlayerPrefs.SetInt("currentTheme", currentTheme);
 						menuSoundPlayer.clip = soundEffekts[0];
