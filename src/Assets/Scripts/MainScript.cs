@@ -1258,14 +1258,14 @@ public class MainScript : MonoBehaviour {
 		int fieldX = (int)Mathf.Floor(this.playerControlPoint.x);
 		int fieldY = (int)Mathf.Floor(this.playerControlPoint.y);
 
-		PlateScript plateType = (PlateScript)overlay[fieldX+fieldY*xSize].GetComponent(typeof(PlateScript));
-		if (plateType.overlayType == 1) {
+		PlateScript plateScript = (PlateScript)overlay[fieldX+fieldY*xSize].GetComponent(typeof(PlateScript));
+		if (plateScript.overlayType == 1) {
 			speedBonusAvailable = true;
 			playerSpeedBonus.SetActiveRecursively(true);			
 			playerCollider.active = true;		
 		}
 
-		if (plateType.overlayType == 2) {
+		if (plateScript.overlayType == 2) {
 			GameObject bonusHit = (GameObject) Object.Instantiate(bonusTime);
 			bonusHit.transform.parent = this.fieldParent.transform;
 			bonusHit.transform.localPosition = overlay[fieldX+fieldY*xSize].transform.localPosition;
@@ -1293,11 +1293,11 @@ public class MainScript : MonoBehaviour {
 		int fieldX = (int)Mathf.Floor(this.playerControlPoint.x);
 		int fieldY = (int)Mathf.Floor(this.playerControlPoint.y);
 
-		PlateScript plateType = null;
+		PlateScript plateScript = null;
 		
 		if (field[fieldX+fieldY*xSize]) {
-			plateType = (PlateScript)field[fieldX+fieldY*xSize].GetComponent(typeof(PlateScript));
-			plateType.playerPlate=false;
+			plateScript = (PlateScript)field[fieldX+fieldY*xSize].GetComponent(typeof(PlateScript));
+			plateScript.playerPlate=false;
 		}
 		
 		this.playerSource = this.player.transform.localPosition;
@@ -1322,8 +1322,8 @@ public class MainScript : MonoBehaviour {
 
 		fieldX = (int)Mathf.Floor(this.playerControlPoint.x);
 		fieldY = (int)Mathf.Floor(this.playerControlPoint.y);
-		plateType = (PlateScript)field[fieldX+fieldY*xSize].GetComponent(typeof(PlateScript));
-		plateType.playerPlate=true;
+		plateScript = (PlateScript)field[fieldX+fieldY*xSize].GetComponent(typeof(PlateScript));
+		plateScript.playerPlate=true;
 		playerOverlay = (overlay[fieldX+fieldY*xSize]!=null);
 		
 		if (achievementPlateCount<100) {
@@ -1342,7 +1342,7 @@ public class MainScript : MonoBehaviour {
 		int nextY = 0;
 		int r = 0;
 
-		PlateScript plateType = null;
+		PlateScript plateScript = null;
 
 		int fieldX = (int)Mathf.Floor(playerControlPoint.x);
 		int fieldY = (int)Mathf.Floor(playerControlPoint.y);
@@ -1358,9 +1358,9 @@ public class MainScript : MonoBehaviour {
 				switchAppState(11);
 				return;
 			}
-			plateType = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
+			plateScript = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
 
-			if (plateType && plateType.moving) {
+			if (plateScript && plateScript.moving) {
 				return;
 			}
 			
@@ -1421,8 +1421,8 @@ public class MainScript : MonoBehaviour {
 				switchAppState(11);
 				return ;
 			}
-			plateType = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
-			if (plateType && plateType.moving) {
+			plateScript = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
+			if (plateScript && plateScript.moving) {
 				return;
 			}
 			
@@ -1481,8 +1481,8 @@ public class MainScript : MonoBehaviour {
 				switchAppState(11);
 				return;
 			}
-			plateType = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
-			if (plateType && plateType.moving) {
+			plateScript = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
+			if (plateScript && plateScript.moving) {
 				return;
 			}
 			
@@ -1541,8 +1541,8 @@ public class MainScript : MonoBehaviour {
 				switchAppState(11);
 				return;
 			}
-			plateType = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
-			if (plateType && plateType.moving) {
+			plateScript = (PlateScript)field[nextX+nextY*xSize].GetComponent(typeof(PlateScript));			
+			if (plateScript && plateScript.moving) {
 				return;
 			}
 			
@@ -1777,12 +1777,12 @@ public class MainScript : MonoBehaviour {
 		if (applicationState==15) {
 			plateCountTime=plateCountTime+Time.deltaTime;
 			if (plateCountTime>0.2f) {
-				PlateScript dings = null;
+				PlateScript plateScript = null;
 				plateCountTime = 0;
 				if (platesCounted<100 && field[xFieldCrossed[platesCounted]+yFieldCrossed[platesCounted]*xSize]!=null) {
-					dings = (PlateScript)field[xFieldCrossed[platesCounted]+yFieldCrossed[platesCounted]*xSize].GetComponent(typeof(PlateScript));			
-					if (dings) {
-						dings.animateScore();
+					plateScript = (PlateScript)field[xFieldCrossed[platesCounted]+yFieldCrossed[platesCounted]*xSize].GetComponent(typeof(PlateScript));			
+					if (plateScript) {
+						plateScript.animateScore();
 					}
 					
 					GameObject platePoint = (GameObject) Object.Instantiate(platePoints);
@@ -2146,18 +2146,18 @@ public class MainScript : MonoBehaviour {
 	// ============================
 		
 	public virtual void disolveLevel() {
-		PlateScript plateType = null;
+		PlateScript plateScript = null;
 		
 		if (field!=null) {
 			for (int x=0; x<xSize; x=x+1) {
 				for (int y=0; y<ySize; y=y+1) {
 					if (field[x+y*xSize]) {
-						plateType = (PlateScript)field[x+y*xSize].GetComponent(typeof(PlateScript));			
-						plateType.setLost(levelSetupTime);
+						plateScript = (PlateScript)field[x+y*xSize].GetComponent(typeof(PlateScript));			
+						plateScript.setLost(levelSetupTime);
 					}
 					if (overlay[x+y*xSize]) {
-						plateType = (PlateScript)overlay[x+y*xSize].GetComponent(typeof(PlateScript));			
-						plateType.setLost(levelSetupTime);
+						plateScript = (PlateScript)overlay[x+y*xSize].GetComponent(typeof(PlateScript));			
+						plateScript.setLost(levelSetupTime);
 					}
 				}
 			}
@@ -2166,51 +2166,51 @@ public class MainScript : MonoBehaviour {
 	// ============================
 	
 	public virtual void rotatePlate(GameObject touchedPlate) {
-		PlateScript plateType = (PlateScript)touchedPlate.GetComponent(typeof(PlateScript));			
-		if (plateType) {
+		PlateScript plateScript = (PlateScript)touchedPlate.GetComponent(typeof(PlateScript));			
+		if (plateScript) {
 			
-			int ptype = plateType.plateType;
-			if (speedBonusAvailable && plateType.playerPlate) {
+			int ptype = plateScript.plateType;
+			if (speedBonusAvailable && plateScript.playerPlate) {
 				activateSpeedBonus();
 			} else {
 				
-				if (plateType.plateType==1 || plateType.hidden) { // X/Y
-					if (!plateType.playerPlate) {
+				if (plateScript.plateType==1 || plateScript.hidden) { // X/Y
+					if (!plateScript.playerPlate) {
 						GameObject platteKaputt = (GameObject) Object.Instantiate(kaputtePlatte);
 						platteKaputt.transform.parent = this.fieldParent.transform;
 						Vector3 v = new Vector3(0,0,0);
 						Quaternion q = platteKaputt.transform.localRotation;
 						q.eulerAngles = v;
 						platteKaputt.transform.localRotation = q;
-						platteKaputt.transform.localPosition = plateType.startPos;
+						platteKaputt.transform.localPosition = plateScript.startPos;
 						platteKaputt.active = true;
 					}
 				}
 
-				if (plateType.hidden) {
-					plateType.rotateRight();
-				} else if (plateType.rotateRight()) {
+				if (plateScript.hidden) {
+					plateScript.rotateRight();
+				} else if (plateScript.rotateRight()) {
 					
-					UnityEngine.Object.Destroy(field[(int)(plateType.startPos.x+plateType.startPos.y*xSize)]);
-					field[(int)(plateType.startPos.x+plateType.startPos.y*xSize)] = null;
+					UnityEngine.Object.Destroy(field[(int)(plateScript.startPos.x+plateScript.startPos.y*xSize)]);
+					field[(int)(plateScript.startPos.x+plateScript.startPos.y*xSize)] = null;
 				} else {
-					if (!achievementRotate.ContainsKey(plateType.startPos)) {
-						achievementRotate.Add(plateType.startPos, "1");
+					if (!achievementRotate.ContainsKey(plateScript.startPos)) {
+						achievementRotate.Add(plateScript.startPos, "1");
 					}
 					if (ptype>1) {
 						// Selektiere Thema nach Typ
 						for (int x=0; x<xSize; x=x+1) {
 							for (int y=0; y<ySize; y=y+1) {
 								if (field[x+y*xSize] && touchedPlate != field[x+y*xSize]) {
-									plateType = (PlateScript)field[x+y*xSize].GetComponent(typeof(PlateScript));			
-									if (plateType && plateType.plateType==ptype) {
-										plateType.rotateRight();
+									plateScript = (PlateScript)field[x+y*xSize].GetComponent(typeof(PlateScript));			
+									if (plateScript && plateScript.plateType==ptype) {
+										plateScript.rotateRight();
 									}
 								}
 								if (overlay[x+y*xSize] && touchedPlate != overlay[x+y*xSize]) {
-									plateType = (PlateScript)overlay[x+y*xSize].GetComponent(typeof(PlateScript));			
-									if (plateType && plateType.plateType==ptype) {
-										plateType.rotateRight();
+									plateScript = (PlateScript)overlay[x+y*xSize].GetComponent(typeof(PlateScript));			
+									if (plateScript && plateScript.plateType==ptype) {
+										plateScript.rotateRight();
 									}
 								}
 							}
